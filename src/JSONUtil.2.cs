@@ -1,0 +1,29 @@
+namespace Torvonix.Core.PageObjects
+{
+    using System.IO;
+    using System.Reflection;
+
+    /// <summary>
+    /// Same lookup as the WebUI helper: "&lt;assembly name&gt;.&lt;folder&gt;.&lt;filename&gt;"; a
+    /// missing resource makes StreamReader throw.
+    /// </summary>
+    public class JSONUtil
+    {
+        #region Public Methods
+
+        public static string GetJSONAsText(string filename, Assembly assembly = null, string folderInProject = "Mocks")
+        {
+            // GetCallingAssembly depends on the direct caller; pass the assembly explicitly when
+            // calling through another helper.
+            var Assembly = assembly ?? System.Reflection.Assembly.GetCallingAssembly();
+            using (var stream = Assembly.GetManifestResourceStream(
+                $"{Assembly.GetName().Name}.{folderInProject}.{filename}"))
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+namespace Torvonix.Core.PageObjects
+{
+    using System.IO;
+    using System.Reflection;
+
+    public class JSONUtil
+    {
+        /// <summary>
+        /// Resource name is "&lt;assembly name&gt;.&lt;folder&gt;.&lt;filename&gt;", for example
+        /// "Tests.Mocks.data.json".
+        /// </summary>
+        public static string GetJSONAsText(string filename, Assembly assembly = null, string folderInProject = "Mocks")
+        {
+            // GetCallingAssembly resolves to the direct caller, so calling through another helper
+            // reads that helper's assembly instead.
+            var Assembly = assembly ?? System.Reflection.Assembly.GetCallingAssembly();
+            using (var stream = Assembly.GetManifestResourceStream(
+                $"{Assembly.GetName().Name}.{folderInProject}.{filename}"))
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}
