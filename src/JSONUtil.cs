@@ -3,8 +3,14 @@ namespace Torvonix.Core.PageObjects
     using System.IO;
     using System.Reflection;
 
+    /// <summary>
+    /// Same lookup as the WebUI helper: "&lt;assembly name&gt;.&lt;folder&gt;.&lt;filename&gt;"; a
+    /// missing resource makes StreamReader throw.
+    /// </summary>
     public class JSONUtil
     {
+        #region Public Methods
+
         /// <summary>
         /// Resource name is "&lt;assembly name&gt;.&lt;folder&gt;.&lt;filename&gt;", for example
         /// "Tests.Mocks.data.json".
@@ -13,6 +19,8 @@ namespace Torvonix.Core.PageObjects
         {
             // GetCallingAssembly resolves to the direct caller, so calling through another helper
             // reads that helper's assembly instead.
+            // GetCallingAssembly depends on the direct caller; pass the assembly explicitly when
+            // calling through another helper.
             var Assembly = assembly ?? System.Reflection.Assembly.GetCallingAssembly();
             using (var stream = Assembly.GetManifestResourceStream(
                 $"{Assembly.GetName().Name}.{folderInProject}.{filename}"))
@@ -21,5 +29,7 @@ namespace Torvonix.Core.PageObjects
                 return reader.ReadToEnd();
             }
         }
+
+        #endregion
     }
 }

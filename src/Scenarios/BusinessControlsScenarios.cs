@@ -1,11 +1,11 @@
 using Torvonix.Foundation.BusinessObjects;
-using Torvonix.Foundation.BusinessObjects.QueryObjects;
+using Torvonix.Foundation.BusinessObjects.QueryObject;
 using System;
-using TestScenarios;
-using TestScenarios.Others;
+using Torvonix.TestScenarios;
+using Torvonix.TestScenarios.Others;
+using ChangeSetScenario = Torvonix.TestScenarios.ChangeSetScenario;
 using Torvonix.Foundation.BusinessOrchestration.DocumentManagement.InputObjects;
 using Torvonix.Foundation.Common.Base;
-using Torvonix.Foundation.BusinessObjects.SearchParameterObjects;
 using Torvonix.Foundation.BusinessOrchestration.SecurityManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.EntityTypeManagement.InputObjects;
 

@@ -100,7 +100,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
                         },
                         new ChartRepresentation {
                             Id = "9",
-                            Type = ChartRepresentationType.FullCircle,
+                            Type = ChartRepresentationType.HalfCircle,
                             Name = "Half Circle",
                             IconClass = "icon-core-st-sm-kpihalfcirclechart",
                             ValueType = ChartValueType.Number

@@ -4,7 +4,6 @@ namespace Torvonix.Core.PageObjects.Scenarios
     using Torvonix.Foundation.BusinessObjects.QueryObject;
     using Torvonix.Foundation.BusinessOrchestration.ChecklistManagement.InputObjects;
     using Torvonix.Foundation.BusinessOrchestration.GenericServiceManagement.InputObjects;
-    using Torvonix.Foundation.BusinessOrchestration.QueryObjectManagement.InputObjects;
     using Torvonix.Foundation.BusinessOrchestration.RuleManagement.InputObjects;
     using Torvonix.Foundation.BusinessOrchestration.SecurityManagement.InputObjects;
     using Torvonix.Foundation.Common;
@@ -21,6 +20,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
     using System.Linq;
     using TestScenarios.ChecklistScenario;
     using GenericGetsScenario = Torvonix.TestScenarios.GenericServicesScenario.GenericGetsScenario;
+    using Rule = Torvonix.Foundation.BusinessObjects.Rule;
 
     public static class CheckListScenarios
     {

@@ -5,8 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using TestScenarios;
-using TestScenarios.Lite;
+using Torvonix.TestScenarios;
 using Action = Torvonix.Foundation.Common.DynamicExecutionEngine.Action;
 
 namespace Torvonix.Core.PageObjects.Scenarios

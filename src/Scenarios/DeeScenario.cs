@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using TestScenarios.Lite;
 using Torvonix.Foundation.BusinessOrchestration.DynamicExecutionEngineManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.DynamicExecutionEngineManagement.OutputObjects;
 using Torvonix.Foundation.Common.DynamicExecutionEngine;

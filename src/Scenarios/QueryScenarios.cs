@@ -1,12 +1,10 @@
 using System;
 using Torvonix.Foundation.BusinessObjects;
-using Torvonix.Foundation.BusinessObjects.Framework.Interfaces;
 using Torvonix.Foundation.BusinessObjects.QueryObject;
 using Torvonix.Foundation.BusinessOrchestration.GenericServiceManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.QueryManagement.InputObjects;
 using Torvonix.Foundation.Common;
 using Torvonix.Foundation.Common.Base;
-using TestScenarios;
 
 namespace Torvonix.Core.PageObjects.Scenarios
 {

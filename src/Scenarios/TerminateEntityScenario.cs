@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Torvonix.Foundation.BusinessObjects;
-using Torvonix.Foundation.BusinessObjects.Framework.Interfaces;
 using Torvonix.Foundation.BusinessObjects.QueryObject;
 using Torvonix.Foundation.BusinessOrchestration.GenericServiceManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.QueryManagement.InputObjects;
 using Torvonix.Foundation.Common;
 using Torvonix.Foundation.Common.Base;
-using TestScenarios.Others;
-using TestScenarios;
+using Torvonix.TestScenarios.Others;
+using Torvonix.TestScenarios;
 
 namespace Torvonix.Core.PageObjects.Scenarios
 {
