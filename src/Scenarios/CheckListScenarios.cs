@@ -429,9 +429,8 @@ namespace Torvonix.Core.PageObjects.Scenarios
         }
         /// <summary>
         /// Returns the query named queryName if a lookup by name succeeds; any exception from the
-        /// lookup is taken to mean it does not exist, and a new query is built. The new query gets
-        /// a generated name, not queryName, so later calls never find it by name and each one
-        /// creates another query.
+        /// lookup is taken to mean it does not exist, and a new query is built under queryName,
+        /// so later calls find it by name.
         /// </summary>
         public static QueryObject CreateSimpleQueryNoErrorIfItExists(string entityTypeName, string queryName, string queryParameterName)
         {
@@ -490,9 +489,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
 
                 simpleQuery = new QueryObject();
                 simpleQuery.EntityTypeName = entityTypeName;
-                // A fresh GUID in the name keeps repeated runs from colliding with each other, but
-                // it is also why queryName is never matched on a later lookup.
-                simpleQuery.Name = $"Query'{Guid.NewGuid().ToString()}";
+                simpleQuery.Name = queryName;
                 simpleQuery.Query = new Query()
                 {
                     EntityFilter = query,
