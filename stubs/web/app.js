@@ -10,7 +10,7 @@ function show(loading) {
 
 function load() {
     show(true);
-    setTimeout(function () { show(false); }, 400);
+    setTimeout(function () { show(false); }, 1000);
 }
 
 $(function () {
