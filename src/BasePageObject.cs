@@ -552,11 +552,11 @@ namespace Torvonix.Core.PageObjects
 			Regex regex = new Regex("[^'\"]+|['\"]");
 
 			var matches = regex.Matches(text);
-			// With zero or one match the text is returned wrapped in single quotes. If that single
-			// match is a lone quote character, the result is still wrapped in single quotes.
+			// With zero or one match the text is returned wrapped in single quotes; a lone single
+			// quote is wrapped in double quotes.
 			if (matches.Count <= 1)
 			{
-				return string.Format("'{0}'", text);
+				return text == "'" ? "\"'\"" : string.Format("'{0}'", text);
 			}
 
 			var parts = new List<string>();

@@ -654,11 +654,10 @@ namespace Torvonix.Core.PageObjects
         {
             var script = "return window.getComputedStyle(document.body)" +
                        ".getPropertyValue('--' + arguments[0]);";
-            // CSS custom properties are read as --name; a missing one gives an empty string, not
-            // null, which FromHtml then handles.
+            // CSS custom properties are read as --name; a missing one gives an empty string.
             var colorRawValue = (string)((IJavaScriptExecutor)Driver).ExecuteScript(script, name);
 
-            if (colorRawValue != null)
+            if (!string.IsNullOrEmpty(colorRawValue))
             {
                 return System.Drawing.ColorTranslator.FromHtml(colorRawValue);
             }

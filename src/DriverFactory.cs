@@ -1,5 +1,6 @@
 using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
+using OpenQA.Selenium.Remote;
 
 namespace Torvonix.Core.PageObjects
 {
@@ -51,6 +52,9 @@ namespace Torvonix.Core.PageObjects
                     }
 
                     driver = new ChromeDriver(options);
+                    // Selenium 3.141 has no W3C command for the browser log; chromedriver serves it here.
+                    ((ICommandExecutor)typeof(RemoteWebDriver).GetProperty("CommandExecutor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(driver))
+                        .CommandInfoRepository.TryAddCommand(DriverCommand.GetLog, new CommandInfo(CommandInfo.PostCommand, "/session/{sessionId}/se/log"));
                     break;
                 }
                 case WebDriverBrowser.MicrosoftEdge:

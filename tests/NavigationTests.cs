@@ -41,7 +41,15 @@ namespace Torvonix.Core.PageObjects.Tests
 
         public override IDictionary Properties { get; } = new Hashtable();
 
-        public override void AddResultFile(string fileName) { }
+        public UnitTestOutcome Outcome { get; set; } = UnitTestOutcome.Failed;
+
+        public override UnitTestOutcome CurrentTestOutcome => this.Outcome;
+
+        public override string TestName => "SettingsTest";
+
+        public System.Collections.Generic.List<string> ResultFiles { get; } = new System.Collections.Generic.List<string>();
+
+        public override void AddResultFile(string fileName) => this.ResultFiles.Add(fileName);
 
         public override void Write(string message) { }
 
