@@ -122,13 +122,13 @@ namespace Torvonix.Foundation.BusinessOrchestration
         internal static T StoredByName<T>(string name, string typeName = null) where T : Entity
         {
             typeName = typeName ?? typeof(T).Name;
-            _ = Data;
             return All<T>().LastOrDefault(e => e.Name == name && e.GetType().Name == typeName && e.UniversalState != UniversalState.Terminated)
                 ?? throw new KeyNotFoundException($"{typeName} '{name}' does not exist");
         }
 
         internal static List<T> All<T>() where T : Entity
         {
+            _ = Data;
             lock (gate)
             {
                 return store.OfType<T>().ToList();
@@ -180,11 +180,7 @@ namespace Torvonix.Foundation.BusinessOrchestration
                 var saved = Save(copy);
                 if (versions.Count == 0)
                 {
-                    lock (gate)
-                    {
-                        ((EntityVersion)store.Single(e => e.Id == saved.Id)).DefinitionId = saved.Id;
-                    }
-
+                    Stored<EntityVersion>(saved.Id, saved.GetType().Name).DefinitionId = saved.Id;
                     ((EntityVersion)(Entity)saved).DefinitionId = saved.Id;
                 }
 

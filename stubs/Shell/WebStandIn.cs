@@ -24,7 +24,6 @@ namespace Torvonix.Core.Shell.PageObjects
                 RedirectStandardError = true,
                 RedirectStandardOutput = true
             });
-            server.ErrorDataReceived += (sender, e) => { };
             server.BeginErrorReadLine();
             server.BeginOutputReadLine();
             for (var tries = 0; ; tries++)
