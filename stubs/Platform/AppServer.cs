@@ -15,6 +15,7 @@ using Torvonix.Foundation.Common.Base;
 using Torvonix.Foundation.Common.DynamicExecutionEngine;
 using Torvonix.Foundation.Security;
 using Torvonix.LightBusinessObjects.Infrastructure;
+using DeeAction = Torvonix.Foundation.Common.DynamicExecutionEngine.Action;
 
 namespace Torvonix.Foundation.BusinessOrchestration
 {
@@ -170,13 +171,14 @@ namespace Torvonix.Foundation.BusinessOrchestration
             copy.LockedBy = null;
             if (copy is EntityVersion version)
             {
-                if (!(copy is Torvonix.Foundation.Common.DynamicExecutionEngine.Action))
+                var isAction = copy is DeeAction;
+                if (!isAction)
                 {
                     Stored<ChangeSet>(version.ChangeSet?.Id ?? 0);
                 }
 
                 var versions = All<EntityVersion>().Where(v => v.DefinitionId == version.DefinitionId && v.DefinitionId != 0).ToList();
-                version.Version = versions.Count == 0 ? (copy is Torvonix.Foundation.Common.DynamicExecutionEngine.Action ? 1 : 0) : versions.Max(v => v.Version) + 1;
+                version.Version = versions.Count == 0 ? (isAction ? 1 : 0) : versions.Max(v => v.Version) + 1;
                 var saved = Save(copy);
                 if (versions.Count == 0)
                 {
@@ -388,7 +390,7 @@ namespace Torvonix.Foundation.BusinessOrchestration
         /// on each line), then saves it: a new action gets version 1, an action already saved
         /// keeps its version.
         /// </summary>
-        internal static Torvonix.Foundation.Common.DynamicExecutionEngine.Action CompileAndSave(Torvonix.Foundation.Common.DynamicExecutionEngine.Action action, bool newVersion)
+        internal static DeeAction CompileAndSave(DeeAction action, bool newVersion)
         {
             Compile(action.ActionCode);
             if (action.Id == 0 || newVersion)
@@ -397,8 +399,8 @@ namespace Torvonix.Foundation.BusinessOrchestration
                 return WithGroups(created);
             }
 
-            var stored = Stored<Torvonix.Foundation.Common.DynamicExecutionEngine.Action>(action.Id);
-            var copy = (Torvonix.Foundation.Common.DynamicExecutionEngine.Action)action.Copy();
+            var stored = Stored<DeeAction>(action.Id);
+            var copy = (DeeAction)action.Copy();
             copy.Version = stored.Version;
             copy.DefinitionId = stored.DefinitionId;
             copy.UniversalState = stored.UniversalState;
@@ -437,10 +439,10 @@ namespace Torvonix.Foundation.BusinessOrchestration
             }
         }
 
-        internal static void Link(ActionGroup group, Torvonix.Foundation.Common.DynamicExecutionEngine.Action action)
+        internal static void Link(ActionGroup group, DeeAction action)
         {
             Stored<ActionGroup>(group.Id);
-            Stored<Torvonix.Foundation.Common.DynamicExecutionEngine.Action>(action.Id);
+            Stored<DeeAction>(action.Id);
             lock (gate)
             {
                 if (!actionLinks.Contains((group.Id, action.Id)))
@@ -450,7 +452,7 @@ namespace Torvonix.Foundation.BusinessOrchestration
             }
         }
 
-        internal static Torvonix.Foundation.Common.DynamicExecutionEngine.Action WithGroups(Torvonix.Foundation.Common.DynamicExecutionEngine.Action action)
+        internal static DeeAction WithGroups(DeeAction action)
         {
             action.ActionGroups = actionLinks.Where(l => l.Action == action.Id).Select(l => Copy(Stored<ActionGroup>(l.Group))).ToList();
             return action;
@@ -459,7 +461,7 @@ namespace Torvonix.Foundation.BusinessOrchestration
         internal static ActionGroup WithActions(ActionGroup group)
         {
             group.Actions = new ActionCollection();
-            group.Actions.AddRange(actionLinks.Where(l => l.Group == group.Id).Select(l => Copy(Stored<Torvonix.Foundation.Common.DynamicExecutionEngine.Action>(l.Action))));
+            group.Actions.AddRange(actionLinks.Where(l => l.Group == group.Id).Select(l => Copy(Stored<DeeAction>(l.Action))));
             return group;
         }
 
@@ -500,7 +502,7 @@ namespace Torvonix.Foundation.BusinessOrchestration
         {
             var stored = All<Rule>().FirstOrDefault(r => r.Id == rule.Id);
             return stored != null && stored.Type == RuleType.BusinessLogic
-                && All<Torvonix.Foundation.Common.DynamicExecutionEngine.Action>().Any(a => a.Name == stored.DEERule && a.IsEnabled);
+                && All<DeeAction>().Any(a => a.Name == stored.DEERule && a.IsEnabled);
         }
 
         #endregion
