@@ -53,7 +53,7 @@ namespace Torvonix.Core.PageObjects
                 if (delta > maximumDelta.Value.TotalSeconds)
                 {
                     Assert.Fail(message ?? $"Expected Date: {expectedDate}, Actual Date: {actualDate} "
-                        + $"Expected Delta: {maximumDelta}, Actual Delta in seconds: -{delta}");
+                        + $"Expected Delta: {maximumDelta}, Actual Delta in seconds: {delta}");
                 }
             }
         }

@@ -75,7 +75,7 @@ namespace Torvonix.Core.PageObjects.Tests
         public void BaseInit_ReadsTheSettingsAndDefaults()
         {
             Assert.AreEqual("127.0.0.1", HostName);
-            Assert.AreEqual(8123, Port);
+            Assert.AreEqual(8147, Port);
             Assert.AreEqual("Test Admin", BaseContext.UserRole);
             Assert.AreEqual("/usr/bin/chromium", BaseContext.DriverLocation);
             Assert.AreEqual("en-US", CultureInfo.DefaultThreadCurrentCulture.Name);
@@ -175,16 +175,16 @@ namespace Torvonix.Core.PageObjects.Tests
         public void NavigateToReportServer_UsesTheSettingOrTheServerConfiguration()
         {
             NavigateToReportServer();
-            Assert.AreEqual("http://reporter:reportpass@127.0.0.1:8123/ReportServer/report.html", Driver.Url);
+            Assert.AreEqual($"http://reporter:reportpass@127.0.0.1:{Port}/ReportServer/report.html", Driver.Url);
             Assert.AreEqual("Report Server", Driver.Title);
 
             var settings = new SettingsContext(AssemblySetup.RunContext.Properties);
-            settings.Properties["reportServerUrl"] = "http://localhost:8123/ReportServer/report.html";
+            settings.Properties["reportServerUrl"] = $"http://localhost:{Port}/ReportServer/report.html";
             try
             {
                 BaseContext.BaseInit(settings);
                 NavigateToReportServer();
-                Assert.AreEqual("http://reporter:reportpass@localhost:8123/ReportServer/report.html", Driver.Url);
+                Assert.AreEqual($"http://reporter:reportpass@localhost:{Port}/ReportServer/report.html", Driver.Url);
             }
             finally
             {

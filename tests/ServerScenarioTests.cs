@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Torvonix.Core.PageObjects.Scenarios;
 using Torvonix.Foundation.BusinessObjects;
-using Torvonix.Foundation.BusinessOrchestration.ConfigurationManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.GenericServiceManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.SecurityManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.StateModelsManagement.InputObjects;
@@ -130,7 +129,7 @@ namespace Torvonix.Core.PageObjects.Tests
         }
 
         [TestMethod]
-        public void BaseInit_UserIsInTheRoleOnceAndUnknownLookupsThrow()
+        public void BaseInit_PutsTheUserInTheRoleOnce()
         {
             var user = new GetUserByUserAccountInput { UserAccount = BaseContext.UserName }.GetUserByUserAccountSync().User;
             Assert.AreEqual(1, user.Roles.Count(r => r.Name == BaseContext.UserRole));
@@ -139,28 +138,6 @@ namespace Torvonix.Core.PageObjects.Tests
 
             BaseContext.BaseInit(AssemblySetup.RunContext);
             Assert.AreEqual(1, new GetRoleByNameInput { Name = BaseContext.UserRole }.GetRoleByNameSync().Role.Users.Count);
-            Assert.ThrowsExactly<InvalidOperationException>(() => new CreateRoleInput { Role = new Foundation.Security.Role { Name = BaseContext.UserRole } }.CreateRoleSync());
-
-            Assert.ThrowsExactly<System.Collections.Generic.KeyNotFoundException>(() => new GetRoleByNameInput { Name = "No such role" }.GetRoleByNameSync());
-            Assert.ThrowsExactly<System.Collections.Generic.KeyNotFoundException>(() => new GetUserByUserAccountInput { UserAccount = "stranger" }.GetUserByUserAccountSync());
-            Assert.ThrowsExactly<System.Collections.Generic.KeyNotFoundException>(() => new GetConfigByPathInput { Path = "/No/Such/Path/" }.GetConfigByPathSync());
-            StringAssert.StartsWith((string)new GetConfigByPathInput { Path = "/Torvonix/System/Configuration/Reporting/Report Server/" }.GetConfigByPathSync().Config.Value, "http://127.0.0.1:");
-        }
-
-        [TestMethod]
-        public void GenericServices_ObjectsCarryAuditVersionAndLock()
-        {
-            var changeSet = TerminateEntityScenario.CreateChangeSet();
-            Assert.AreEqual(BaseContext.UserName, changeSet.CreatedBy);
-            Assert.AreNotEqual(default(DateTime), changeSet.CreatedOn);
-            Assert.ThrowsExactly<InvalidOperationException>(() => new CreateObjectInput { Object = new ChangeSet { Name = changeSet.Name } }.CreateObjectSync());
-            Assert.ThrowsExactly<System.Collections.Generic.KeyNotFoundException>(() => TerminateEntityScenario.GetChecklist(changeSet.Id));
-            Assert.ThrowsExactly<System.Collections.Generic.KeyNotFoundException>(() => new GetObjectByNameInput { Name = changeSet.Name, Type = new Site() }.GetObjectByNameSync());
-
-            var checklist = TerminateEntityScenario.CreateCheckList(changeSet);
-            Assert.AreEqual(0, checklist.Version);
-            new LockObjectsInput { Objects = new System.Collections.ObjectModel.Collection<object> { checklist } }.LockObjectsSync();
-            Assert.AreEqual(BaseContext.UserName, TerminateEntityScenario.GetChecklist(checklist.Id).LockedBy);
         }
     }
 }

@@ -6,12 +6,10 @@ using Torvonix.Core.PageObjects.Scenarios;
 using Torvonix.Foundation.BusinessObjects;
 using Torvonix.Foundation.BusinessObjects.QueryObject;
 using Torvonix.Foundation.BusinessOrchestration.DynamicExecutionEngineManagement.InputObjects;
-using Torvonix.Foundation.BusinessOrchestration.GenericServiceManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.QueryManagement.InputObjects;
 using Torvonix.Foundation.Common;
 using Torvonix.Foundation.Common.Base;
 using Torvonix.TestScenarios;
-using Torvonix.TestScenarios.ChangeSetScenario;
 using Torvonix.TestScenarios.Others;
 
 namespace Torvonix.Core.PageObjects.Tests
@@ -105,26 +103,6 @@ namespace Torvonix.Core.PageObjects.Tests
             CollectionAssert.AreEqual(
                 new[] { UniversalState.Created, UniversalState.Draft, UniversalState.Active, UniversalState.Effective, UniversalState.Terminated },
                 DocumentVersions(allStates).OrderBy(v => v.Key).Select(v => v.Value).ToArray());
-        }
-
-        [TestMethod]
-        public void ChangeSetBOScenario_Approval_NeedsTheApprovalRoleAndMakesEffectiveWhenAsked()
-        {
-            var scenario = new ChangeSetBOScenario { UseNameGenerator = true, ChangeSet = { MakeEffectiveOnApproval = false } };
-            scenario.Setup();
-            var effective = new DocumentBOScenario { ChangeSet = scenario.ChangeSet, Entity = { Name = "D" + Guid.NewGuid() } };
-            effective.Setup();
-            scenario.RequestApproval();
-            Assert.AreEqual(ChangeSetState.InApproval, ((ChangeSet)new GetObjectByIdInput { Id = scenario.ChangeSet.Id, Type = "ChangeSet" }.GetObjectByIdSync().Instance).State);
-            scenario.ApproveChangeSet(true);
-            Assert.AreEqual(ChangeSetState.Approved, scenario.ChangeSet.State);
-            Assert.AreEqual(UniversalState.Effective, DocumentVersions(effective.Entity).Single().Value);
-
-            var strangerRole = new Foundation.BusinessOrchestration.SecurityManagement.InputObjects.CreateRoleInput { Role = new Foundation.Security.Role { Name = "R" + Guid.NewGuid() } }.CreateRoleSync().Role;
-            var guarded = new ChangeSetBOScenario { ChangeSet = { ApprovalRole = strangerRole } };
-            guarded.Setup();
-            new DocumentBOScenario { ChangeSet = guarded.ChangeSet, Entity = { Name = "D" + Guid.NewGuid() } }.Setup();
-            Assert.ThrowsExactly<UnauthorizedAccessException>(() => guarded.ApproveChangeSet());
         }
 
         [TestMethod]

@@ -183,7 +183,7 @@ namespace Torvonix.Foundation.BusinessOrchestration.ConfigurationManagement.Inpu
             Config = new Config
             {
                 Path = Path,
-                Value = (string)AppServer.Data["configuration"][Path ?? ""] ?? throw new KeyNotFoundException($"Configuration entry '{Path}' does not exist")
+                Value = System.Environment.ExpandEnvironmentVariables((string)AppServer.Data["configuration"][Path ?? ""] ?? throw new KeyNotFoundException($"Configuration entry '{Path}' does not exist"))
             }
         };
     }

@@ -13,10 +13,12 @@ namespace Torvonix.Core.Shell.PageObjects
         private static Process server;
 
         /// <summary>
-        /// Starts serving on the port and waits until it answers.
+        /// Starts serving on the port and waits until it answers; the server stand-in's
+        /// configuration reads the address from WEB_STAND_IN_ADDRESS.
         /// </summary>
         public static void Start(int port)
         {
+            Environment.SetEnvironmentVariable("WEB_STAND_IN_ADDRESS", $"http://127.0.0.1:{port}");
             var root = Path.Combine(AppContext.BaseDirectory, "web");
             server = Process.Start(new ProcessStartInfo("python3", $"-m http.server {port} --bind 127.0.0.1 --directory \"{root}\"")
             {
