@@ -76,10 +76,9 @@ namespace Torvonix.Core.PageObjects
 
 			try
 			{
-				// Uses this.SearchContext, not the searchContext argument. A missing or stale
-				// parent is allowed and leaves ParentElement unchanged. Any other exception is
-				// rethrown.
-				this.ParentElement = this.SearchContext.FindElement(By.XPath(".."));
+				// A missing or stale parent is allowed and leaves ParentElement unchanged. Any other
+				// exception is rethrown.
+				this.ParentElement = searchContext.FindElement(By.XPath(".."));
 			}
 			catch (Exception ex)
 			{
@@ -324,7 +323,7 @@ namespace Torvonix.Core.PageObjects
 			{
 				if (forceClickOnHiddenElement)
 				{
-					((IJavaScriptExecutor)driver).ExecuteScript("document.querySelector(arguments[0]).click()", selector);
+					((IJavaScriptExecutor)driver).ExecuteScript("(arguments[0] ? document.querySelector(arguments[0]) : arguments[1]).click()", selector, element);
 				}
 				else
 				{

@@ -15,6 +15,7 @@ using Newtonsoft.Json.Linq;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
 using OpenQA.Selenium.Interactions;
+using OpenQA.Selenium.Internal;
 using OpenQA.Selenium.Support.UI;
 #endregion
 
@@ -377,6 +378,12 @@ namespace Torvonix.Core.PageObjects
         /// <param name="query">The query.</param>
         protected static void NavigateTo(string path, NavigateToOptions mode = NavigateToOptions.Maximize | NavigateToOptions.Authenticate, string query = "")
         {
+            // A headless browser has no screen to fill, so it keeps the configured window size.
+            if ((mode & NavigateToOptions.Maximize) == NavigateToOptions.Maximize && !BaseContext.Headless)
+            {
+                Driver.Manage().Window.Maximize();
+            }
+
             Driver.Navigate().GoToUrl(new UriBuilder(Protocol, HostName, Port, path, query).Uri);
             // In debug mode a jQuery hook logs failed AJAX requests to the browser console, which
             // OnTestEnd can then save; it needs jQuery on the page.
@@ -693,7 +700,7 @@ namespace Torvonix.Core.PageObjects
                         string theme = (string)supportedTheme;
                         ChangeTheme(theme);
 
-                        takeScreenshot(targetElement, generateResourceFilePath("png", "screenshotDocsPath", $"{name}.{theme}"));
+                        takeScreenshot(targetElement, generateResourceFilePath("png", "screenshotDocsPath", generateResourceFileName(name, theme)));
                     }
                 }
                 else
@@ -726,20 +733,20 @@ namespace Torvonix.Core.PageObjects
             actions.MoveToElement(targetElement);
             actions.Perform();
 
-            Bitmap fullImage;
-
+            // The bitmap needs its stream open for as long as it is used.
             using (var fullScreenshotStream = new MemoryStream(((ITakesScreenshot)Driver).GetScreenshot().AsByteArray))
+            using (var fullImage = new Bitmap(fullScreenshotStream))
             {
-                fullImage = new Bitmap(fullScreenshotStream);
+                // Cropping uses viewport coordinates, as the screenshot shows the viewport; a
+                // rectangle outside the image makes Clone throw.
+                var location = ((ILocatable)targetElement).Coordinates.LocationInViewport;
+                using (Bitmap targetImage = fullImage.Clone(
+                    new Rectangle(location.X, location.Y, targetElement.Size.Width, targetElement.Size.Height),
+                    fullImage.PixelFormat))
+                {
+                    targetImage.Save(targetFilePath, ImageFormat.Png);
+                }
             }
-
-            // Cropping uses page coordinates against a viewport screenshot, so the element should
-            // be in view; a rectangle outside the image makes Clone throw.
-            Bitmap targetImage = fullImage.Clone(
-                new Rectangle(targetElement.Location.X, targetElement.Location.Y, targetElement.Size.Width, targetElement.Size.Height),
-                fullImage.PixelFormat);
-
-            targetImage.Save(targetFilePath, ImageFormat.Png);
         }
 
         /// <summary>

@@ -26,12 +26,6 @@ namespace Torvonix.Core.PageObjects
                     // Caller-supplied options are mutated in place, so reusing one ChromeOptions
                     // across calls accumulates repeated arguments.
                     var options = chromeOptions ?? new ChromeOptions();
-                    if (driverLocation != null)
-                    {
-                        // BinaryLocation points Chrome at a browser executable, not at the driver
-                        // server.
-                        options.BinaryLocation = driverLocation;
-                    }
 
                     // An explicit size is added before --start-maximized, so both flags reach
                     // Chrome together.
@@ -51,7 +45,8 @@ namespace Torvonix.Core.PageObjects
                         options.AddArgument("--headless");
                     }
 
-                    driver = new ChromeDriver(options);
+                    // driverLocation is the folder that holds the driver server.
+                    driver = driverLocation != null ? new ChromeDriver(driverLocation, options) : new ChromeDriver(options);
                     // Selenium 3.141 has no W3C command for the browser log; chromedriver serves it here.
                     ((ICommandExecutor)typeof(RemoteWebDriver).GetProperty("CommandExecutor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(driver))
                         .CommandInfoRepository.TryAddCommand(DriverCommand.GetLog, new CommandInfo(CommandInfo.PostCommand, "/session/{sessionId}/se/log"));

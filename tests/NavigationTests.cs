@@ -77,7 +77,7 @@ namespace Torvonix.Core.PageObjects.Tests
             Assert.AreEqual("127.0.0.1", HostName);
             Assert.AreEqual(8147, Port);
             Assert.AreEqual("Test Admin", BaseContext.UserRole);
-            Assert.AreEqual("/usr/bin/chromium", BaseContext.DriverLocation);
+            Assert.AreEqual("/usr/bin", BaseContext.DriverLocation);
             Assert.AreEqual("en-US", CultureInfo.DefaultThreadCurrentCulture.Name);
             Assert.IsTrue(BaseContext.Headless && BaseContext.ReuseWebDriver && BaseContext.Debug);
             Assert.IsNotNull(AppDomain.CurrentDomain.GetAssemblies().SingleOrDefault(a => a.GetName().Name == "Torvonix.Core.Shell.PageObjects"));

@@ -78,6 +78,11 @@ namespace Torvonix.Core.PageObjects.Tests
             var wrapped = new PanelPage(Driver, panel.RootElement);
             Assert.AreSame(panel.RootElement, wrapped.RootElement);
             Assert.AreEqual("body", ((PageContext)wrapped.PageContext).ParentElement.TagName);
+            // With no search context, a stale root is found again under the parent element.
+            wrapped.ParentElement = ((PageContext)wrapped.PageContext).ParentElement;
+            wrapped.PageContext.Locator = By.Id("panel");
+            Script.ExecuteScript("$('#panel').replaceWith($('#panel').clone());");
+            Assert.AreEqual("One", wrapped.WaitFor(Items).Text);
         }
 
         [TestMethod]
