@@ -183,7 +183,7 @@ namespace Torvonix.Core.PageObjects
 
             // Sets the default culture for threads created afterwards, affecting date and number
             // parsing in tests.
-            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(context.Properties["culture"].ToString());
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(context.Properties["culture"].ToString());
 
             // Loading this assembly makes its IAuthenticator implementation visible to
             // AuthenticatorType.

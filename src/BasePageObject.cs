@@ -98,12 +98,12 @@ namespace Torvonix.Core.PageObjects
 					// is not run on a list that is too short.
 					if (this.PageContext.Index <= 0)
 					{
-						this.RootElement = (IWebElement)waitForItemInScope.Until(_ => searchContext.FindElement(this.PageContext.Locator));
+						this.RootElement = waitForItemInScope.Until(_ => searchContext.FindElement(this.PageContext.Locator));
 					}
 					else
 					{
 						waitForItemInScope.Until(_ => searchContext.FindElements(this.PageContext.Locator).Count > this.PageContext.Index);
-						this.RootElement = (IWebElement)waitForItemInScope.Until(_ => searchContext.FindElements(this.PageContext.Locator)[this.PageContext.Index]);
+						this.RootElement = waitForItemInScope.Until(_ => searchContext.FindElements(this.PageContext.Locator)[this.PageContext.Index]);
 					}
 
 					this.WaitForLoadingStop();
@@ -126,7 +126,7 @@ namespace Torvonix.Core.PageObjects
 			var wait = new WebDriverWait(this.Driver, timeout);
 			wait.IgnoreExceptionTypes(typeof(StaleElementReferenceException));
 
-			return (ReadOnlyCollection<IWebElement>)wait.Until(_ =>
+			return wait.Until(_ =>
 			{
 				ReadOnlyCollection<IWebElement> elementList = null;
 				try
@@ -154,7 +154,7 @@ namespace Torvonix.Core.PageObjects
 					return null;
 				}
 
-				return (object)elementList;
+				return elementList;
 			});
 		}
 
@@ -163,7 +163,7 @@ namespace Torvonix.Core.PageObjects
 			var wait = new WebDriverWait(this.Driver, timeout);
 			wait.IgnoreExceptionTypes(typeof(StaleElementReferenceException));
 
-			return (IWebElement)wait.Until(_ =>
+			return wait.Until(_ =>
 			{
 				IWebElement found = null;
 				try
@@ -197,14 +197,9 @@ namespace Torvonix.Core.PageObjects
 				throw new ArgumentNullException(string.Format("{0} should not be null", "webDriver"));
 			}
 
-			IWebDriver driver = null;
 			var wait = new WebDriverWait(this.Driver, this.DefaultTimeout);
 
-			return (IWebElement)wait.Until(_ =>
-			{
-				driver = webDriver;
-				return (driver.FindElement(selector));
-			});
+			return wait.Until(_ => webDriver.FindElement(selector));
 		}
 
 		public T WaitFor<T>(Func<IWebDriver, T> selector, TimeSpan timeout) => new WebDriverWait(this.Driver, timeout).Until(selector);
@@ -221,15 +216,11 @@ namespace Torvonix.Core.PageObjects
 						ReadOnlyCollection<IWebElement> target;
 						try
 						{
-							target = (root ?? this.RootElement).FindElements((By.CssSelector(".torvonix-loading-container")));
+							target = (root ?? this.RootElement).FindElements(By.CssSelector(".torvonix-loading-container"));
 						}
 						catch(StaleElementReferenceException)
 						{
 							return true;
-						}
-						catch
-						{
-							throw;
 						}
 						if (target.Count == 0)
 						{
@@ -247,10 +238,6 @@ namespace Torvonix.Core.PageObjects
 							{
 								return true;
 							}
-							catch
-							{
-								throw;
-							}
 						});
 					}
 					);
@@ -262,7 +249,7 @@ namespace Torvonix.Core.PageObjects
 				ReadOnlyCollection<IWebElement> target;
 				try
 				{
-					target = (root ?? this.RootElement).FindElements((By.CssSelector(".torvonix-loading-container")));
+					target = (root ?? this.RootElement).FindElements(By.CssSelector(".torvonix-loading-container"));
 				}
 				catch (StaleElementReferenceException)
 				{
@@ -464,10 +451,10 @@ namespace Torvonix.Core.PageObjects
 			searchContext = searchContext ?? this.RootElement;
 			// Counts matches once and builds one page object per index. Each object waits until
 			// its own index exists.
-			var searchContextLength = searchContext.FindElements(selector).Count;
-			var items = new List<T>(searchContextLength);
+			var matchCount = searchContext.FindElements(selector).Count;
+			var items = new List<T>(matchCount);
 
-			for (int i = 0; i < searchContextLength; i++)
+			for (int i = 0; i < matchCount; i++)
 			{
 				items.Add(CreatePageObject<T>(selector, searchContext, waitMode: WaitMode.Always, index: i));
 			}

@@ -315,16 +315,14 @@ namespace Torvonix.Core.PageObjects
         protected static T CreatePageObject<T>(string cssSelector, WaitMode waitMode = WaitMode.Always, int index = 0, ISearchContext searchContext = null)
            where T : BasePageObject
         {
-            Type type = typeof(T);
-            return (T)Activator.CreateInstance(type, new object[] {
+            return (T)Activator.CreateInstance(typeof(T),
                    new PageContext{
                        Driver = Driver,
                        SearchContext = searchContext ?? Driver,
                        Locator = By.CssSelector(cssSelector),
                        WaitMode = waitMode,
                        Index = index
-                   }
-            });
+                   });
         }
 
         /// <summary>
@@ -338,10 +336,9 @@ namespace Torvonix.Core.PageObjects
         protected static T CreatePageObject<T>(WaitMode waitMode = WaitMode.Always, int index = 0, ISearchContext searchContext = null)
            where T : BasePageObject
         {
-            Type type = typeof(T);
             // The page type must declare a public static Selector property; otherwise GetProperty
             // returns null and the call throws.
-            return CreatePageObject<T>((string)type.GetProperty("Selector").GetValue(null), waitMode, index, searchContext);
+            return CreatePageObject<T>((string)typeof(T).GetProperty("Selector").GetValue(null), waitMode, index, searchContext);
         }
 
         /// <summary>
@@ -358,7 +355,7 @@ namespace Torvonix.Core.PageObjects
         {
             // Unlike the other overloads, a null searchContext is passed through rather than
             // replaced by the driver.
-            return (T)Activator.CreateInstance(type, new object[] {
+            return (T)Activator.CreateInstance(type,
                    new PageContext{
                        Content = content,
                        SearchContext = searchContext,
@@ -366,8 +363,7 @@ namespace Torvonix.Core.PageObjects
                        Locator = By.CssSelector((string)type.GetProperty("Selector").GetValue(null)),
                        WaitMode = waitMode,
                        Index = index
-                   }
-            });
+                   });
         }
 
         /// <summary>
@@ -504,11 +500,8 @@ namespace Torvonix.Core.PageObjects
         /// <returns>An object of the given type.</returns>
         public static T WaitFor<T>(Func<IWebDriver, T> selector)
         {
-            var wait = new OpenQA.Selenium.Support.UI.WebDriverWait(Driver, DefaultTimeout);
-            return wait.Until<T>(p =>
-            {
-                return selector(p);
-            });
+            var wait = new WebDriverWait(Driver, DefaultTimeout);
+            return wait.Until(selector);
         }
 
         /// <summary>
@@ -548,11 +541,8 @@ namespace Torvonix.Core.PageObjects
             {
                 // Any exception, including timeout, yields false with the default value instead of
                 // failing the test.
-                var wait = new OpenQA.Selenium.Support.UI.WebDriverWait(Driver, DefaultTimeout);
-                result = wait.Until<T>(p =>
-                {
-                    return selector(p);
-                });
+                var wait = new WebDriverWait(Driver, DefaultTimeout);
+                result = wait.Until(selector);
                 return true;
             }
             catch
@@ -573,7 +563,7 @@ namespace Torvonix.Core.PageObjects
             // Short pauses around the wait give the indicator time to appear and the page time to
             // settle after it hides, so the wait does not pass too early.
             var wait = new WebDriverWait(Driver, time ?? DefaultTimeout);
-            wait.Until(OpenQA.Selenium.Support.UI.ExpectedConditions.InvisibilityOfElementLocated(By.CssSelector(".torvonix-loading-container")));
+            wait.Until(ExpectedConditions.InvisibilityOfElementLocated(By.CssSelector(".torvonix-loading-container")));
             Thread.Sleep(250);
         }
 
@@ -666,7 +656,7 @@ namespace Torvonix.Core.PageObjects
 
             if (!string.IsNullOrEmpty(colorRawValue))
             {
-                return System.Drawing.ColorTranslator.FromHtml(colorRawValue);
+                return ColorTranslator.FromHtml(colorRawValue);
             }
 
             throw new Exception("Color variable not found");

@@ -17,13 +17,11 @@ namespace Torvonix.Core.PageObjects
         /// </summary>
         public static string GetJSONAsText(string filename, Assembly assembly = null, string folderInProject = "Mocks")
         {
-            // GetCallingAssembly resolves to the direct caller, so calling through another helper
-            // reads that helper's assembly instead.
             // GetCallingAssembly depends on the direct caller; pass the assembly explicitly when
             // calling through another helper.
-            var Assembly = assembly ?? System.Reflection.Assembly.GetCallingAssembly();
-            using (var stream = Assembly.GetManifestResourceStream(
-                $"{Assembly.GetName().Name}.{folderInProject}.{filename}"))
+            var resourceAssembly = assembly ?? Assembly.GetCallingAssembly();
+            using (var stream = resourceAssembly.GetManifestResourceStream(
+                $"{resourceAssembly.GetName().Name}.{folderInProject}.{filename}"))
             using (var reader = new StreamReader(stream))
             {
                 return reader.ReadToEnd();
