@@ -206,24 +206,24 @@ namespace Torvonix.Core.PageObjects.Scenarios
 
             initialChangeSetScenario.Setup();
 
-            DocumentBOScenario docPriortyScenario = new DocumentBOScenario();
-            docPriortyScenario.Entity.Name = uniqueDocName;
-            docPriortyScenario.Entity.Description = "";
-            docPriortyScenario.ChangeSet = initialChangeSetScenario.ChangeSet;
+            DocumentBOScenario docScenario = new DocumentBOScenario();
+            docScenario.Entity.Name = uniqueDocName;
+            docScenario.Entity.Description = "";
+            docScenario.ChangeSet = initialChangeSetScenario.ChangeSet;
 
-            docPriortyScenario.Entity.URL = "http://google.pt";
-            docPriortyScenario.Entity.ContentStorageType = ContentStorageType.ExternalURL;
-            docPriortyScenario.Entity.Author = authorName;
+            docScenario.Entity.URL = "http://google.pt";
+            docScenario.Entity.ContentStorageType = ContentStorageType.ExternalURL;
+            docScenario.Entity.Author = authorName;
 
-            docPriortyScenario.Setup();
+            docScenario.Setup();
 
             // Order matters: the document is set active, then the change set approved, and only
             // then can it be made effective.
-            docPriortyScenario.SetActive();
+            docScenario.SetActive();
             initialChangeSetScenario.ApproveChangeSet();
-            docPriortyScenario.SetEffective();
+            docScenario.SetEffective();
 
-            return docPriortyScenario.Entity;
+            return docScenario.Entity;
         }
 
 

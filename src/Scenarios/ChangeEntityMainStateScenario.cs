@@ -15,7 +15,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
         /// <summary>
         /// The name of the state model to be used.
         /// </summary>
-        public static string STATE_MODEL_NAME = $"Site_E2E_AutoTest_29603010724";
+        public static string STATE_MODEL_NAME = "Site_E2E_AutoTest_29603010724";
 
         /// <summary>
         /// One colour per state, in the same order as StateNames; index i of both arrays describes
@@ -181,7 +181,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
             return new StateModelState
             {
                 Name = StateNames[index],
-                Description = $"State_Description",
+                Description = "State_Description",
                 Attributes = CreateStateModelStateAttributeCollection(StateColors[index])
             };
         }
@@ -243,10 +243,10 @@ namespace Torvonix.Core.PageObjects.Scenarios
                 Values = new LookupTableValueCollection()
             };
 
-            lookupTable.Values.Add(new LookupTableValue() { Description = $"Reason 1 Description", Value = $"Reason 1", IsEnabled = true });
-            lookupTable.Values.Add(new LookupTableValue() { Description = $"Reason 2 Description", Value = $"Reason 2", IsEnabled = true });
-            lookupTable.Values.Add(new LookupTableValue() { Description = $"Reason 3 Description", Value = $"Reason 3", IsEnabled = true });
-            lookupTable.Values.Add(new LookupTableValue() { Description = $"Reason 4 Description", Value = $"Reason 4", IsEnabled = true });
+            lookupTable.Values.Add(new LookupTableValue() { Description = "Reason 1 Description", Value = "Reason 1", IsEnabled = true });
+            lookupTable.Values.Add(new LookupTableValue() { Description = "Reason 2 Description", Value = "Reason 2", IsEnabled = true });
+            lookupTable.Values.Add(new LookupTableValue() { Description = "Reason 3 Description", Value = "Reason 3", IsEnabled = true });
+            lookupTable.Values.Add(new LookupTableValue() { Description = "Reason 4 Description", Value = "Reason 4", IsEnabled = true });
 
             // The lookup table is created on the server before any transition references it by
             // name; transitions built from it carry only its name and first value.

@@ -4,7 +4,6 @@ using Torvonix.Foundation.Common.DynamicExecutionEngine;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using Torvonix.TestScenarios;
 using Action = Torvonix.Foundation.Common.DynamicExecutionEngine.Action;
 
@@ -91,7 +90,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
 
             // Produces a name such as "e2eActionGroupab12cd.FirstChildef34gh.SecondChild...", with
             // dots as separators.
-            actionGroup.Name = string.Join(".", actionGroupTree.Select(item => item));
+            actionGroup.Name = string.Join(".", actionGroupTree);
 
             var createActionGroupInput = new CreateActionGroupInput();
 
@@ -222,22 +221,22 @@ namespace Torvonix.Core.PageObjects.Scenarios
 
             foreach (DataRow row in ds.Tables[0].Rows)
             {
-                var returnActions = new Action();
-                returnActions.Id = (long)row.ItemArray[0];
-                returnActions.Name = (string)row.ItemArray[2];
-                returnActions.Classification = (string)row.ItemArray[3];
-                returnActions.CreatedBy = (string)row.ItemArray[10];
-                returnActions.ModifiedBy = (string)row.ItemArray[12];
-                returnActions.CreatedOn = (DateTime)row.ItemArray[11];
-                returnActions.ModifiedOn = (DateTime)row.ItemArray[13];
-                returnActions.Description = (string)row.ItemArray[4];
-                returnActions.IsEnabled = (bool)row.ItemArray[5];
-                returnActions.Version = (int)row.ItemArray[6];
-                returnActions.UniversalState = (Foundation.Common.Base.UniversalState)row.ItemArray[7];
+                var versionAction = new Action();
+                versionAction.Id = (long)row.ItemArray[0];
+                versionAction.Name = (string)row.ItemArray[2];
+                versionAction.Classification = (string)row.ItemArray[3];
+                versionAction.CreatedBy = (string)row.ItemArray[10];
+                versionAction.ModifiedBy = (string)row.ItemArray[12];
+                versionAction.CreatedOn = (DateTime)row.ItemArray[11];
+                versionAction.ModifiedOn = (DateTime)row.ItemArray[13];
+                versionAction.Description = (string)row.ItemArray[4];
+                versionAction.IsEnabled = (bool)row.ItemArray[5];
+                versionAction.Version = (int)row.ItemArray[6];
+                versionAction.UniversalState = (Foundation.Common.Base.UniversalState)row.ItemArray[7];
 
                 // Keyed by version number as text, for example "1", "2"; a duplicate version would
                 // make Add throw.
-                dict.Add(returnActions.Version.ToString(), returnActions);
+                dict.Add(versionAction.Version.ToString(), versionAction);
             }
             return dict;
         }

@@ -1,11 +1,9 @@
 using System;
 using System.Data;
-using System.Linq;
 using Torvonix.Foundation.BusinessOrchestration.DynamicExecutionEngineManagement.InputObjects;
 using Torvonix.Foundation.BusinessOrchestration.DynamicExecutionEngineManagement.OutputObjects;
 using Torvonix.Foundation.Common.DynamicExecutionEngine;
-using TestScenarioAction = Torvonix.Foundation.Common.DynamicExecutionEngine.Action;
-using TestScenarioActionGroup = Torvonix.Foundation.Common.DynamicExecutionEngine.ActionGroup;
+using Action = Torvonix.Foundation.Common.DynamicExecutionEngine.Action;
 
 namespace Torvonix.Core.PageObjects.Scenarios
 {
@@ -23,19 +21,19 @@ namespace Torvonix.Core.PageObjects.Scenarios
         public static string actionClassification = "e2eClassification";
         public static bool actionEnabled = true;
         public static int NUMBEROFVERSIONS = 3;
-        public static TestScenarioAction action = null;
+        public static Action action = null;
 
         #endregion
 
         #region Private Fields
 
-        private static TestScenarioActionGroup actionGroupTree;
+        private static ActionGroup actionGroupTree;
 
         /// <summary>
         /// The three action templates are replaced by their saved copies after the first run; later
         /// runs send already saved actions again.
         /// </summary>
-        public static TestScenarioAction action1 = new TestScenarioAction()
+        public static Action action1 = new Action()
         {
             Name = $"e2eActionName{Guid.NewGuid().ToString("N")}",
             ActionCode = "/// this is a coment",
@@ -44,7 +42,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
             IsEnabled = true
         };
 
-        public static TestScenarioAction action2 = new TestScenarioAction()
+        public static Action action2 = new Action()
         {
             Name = $"e2eActionName{Guid.NewGuid().ToString("N")}",
             ActionCode = "/// this is a coment2",
@@ -53,7 +51,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
             IsEnabled = false
         };
 
-        public static TestScenarioAction action3 = new TestScenarioAction()
+        public static Action action3 = new Action()
         {
             Name = $"e2eActionName{Guid.NewGuid().ToString("N")}",
             ActionCode = "/// this is a coment3",
@@ -66,7 +64,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
         /// At most three actions are available, so numberOfActions above 3 throws
         /// IndexOutOfRangeException.
         /// </summary>
-        public static TestScenarioAction[] deeActions = { action1, action2, action3 };
+        public static Action[] deeActions = { action1, action2, action3 };
 
         #endregion
 
@@ -92,14 +90,14 @@ namespace Torvonix.Core.PageObjects.Scenarios
             return result.Name;
         }
 
-        public static TestScenarioActionGroup CreateActionGroup(string[] actionGroups)
+        public static ActionGroup CreateActionGroup(string[] actionGroups)
         {
             var createActionGroupInput = new CreateActionGroupInput();
 
-            actionGroupTree = new TestScenarioActionGroup();
+            actionGroupTree = new ActionGroup();
 
-            // The Select is an identity projection; the dot is the hierarchy separator.
-            actionGroupTree.Name = string.Join(".", actionGroups.Select(item => item));
+            // The dot is the hierarchy separator.
+            actionGroupTree.Name = string.Join(".", actionGroups);
 
             createActionGroupInput.ActionGroup = actionGroupTree;
 
@@ -112,7 +110,7 @@ namespace Torvonix.Core.PageObjects.Scenarios
             return output.ActionGroup;
         }
 
-        public static void CreateActionsForGroup(TestScenarioActionGroup actionGroup, int numberOfActions,
+        public static void CreateActionsForGroup(ActionGroup actionGroup, int numberOfActions,
             bool isToMakeEffective)
         {
             for (var i = 0; i < numberOfActions; i++)

@@ -237,14 +237,14 @@ namespace Torvonix.Core.PageObjects.Scenarios
             // A number of zero or less creates no versions and returns an empty list.
             for (int i =  0; i < number; i++)
             {
-                CreateObjectVersionInput cOVInput = new CreateObjectVersionInput();
-                ((EntityVersion)checklist).ChangeSet = CreateChangeSet();
+                CreateObjectVersionInput createObjectVersionInput = new CreateObjectVersionInput();
+                checklist.ChangeSet = CreateChangeSet();
 
-                cOVInput.Object = checklist;
+                createObjectVersionInput.Object = checklist;
                 // The approval role is taken from the current test context user.
-                cOVInput.ChangeSetItemApprovalRole = BaseContext.UserRole;
+                createObjectVersionInput.ChangeSetItemApprovalRole = BaseContext.UserRole;
 
-                checklistVersions.Add((Checklist)cOVInput.CreateObjectVersionSync().Object);
+                checklistVersions.Add((Checklist)createObjectVersionInput.CreateObjectVersionSync().Object);
             }
 
             return checklistVersions;
